@@ -218,7 +218,7 @@ public sealed class Plugin : BaseUnityPlugin
             if (state.Move != null) Stop(__instance, state);
             Move move = Find(emoteName);
             if (move == null) {
-                if (emoteName.StartsWith(Prefix, StringComparison.Ordinal)) return false;
+                if (emoteName.StartsWith(Plugin.Prefix, StringComparison.Ordinal)) return false;
                 if (state.Controller != null && animator.runtimeAnimatorController == state.Controller)
                     state.Controller[Slot] = state.Original;
                 return true;
