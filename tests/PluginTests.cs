@@ -46,9 +46,8 @@ public sealed class PluginTests : IDisposable
     public void A_tempo_variant_is_refused_while_dead_plays_past_the_games_3_s_to_its_own_end_and_gives_the_slot_back()
     {
         Character scout = Start(); Animator animator = scout.refs.animator;
-        scout.data.dead = true; Host.Play(scout, "PeakMoreEmotes_default_dance_1");
-        scout.data.dead = false; Host.Play(scout, "PeakMoreEmotes_none");
-        Assert.False(animator.GetBool("Emote"));
+        scout.data.dead = true; Host.Play(scout, "PeakMoreEmotes_default_dance_1"); Assert.False(animator.GetBool("Emote"));
+        scout.data.dead = false; Host.Play(scout, "PeakMoreEmotes_none"); Assert.False(animator.GetBool("Emote"));
         Assert.Equal("Fortnite_Default_Dance", Host.Slot(Host.Play(scout, "PeakMoreEmotes_default_dance_1")));
         for (int i = 0; i < 41; i++) Host.Frame(scout);
         Assert.True(animator.GetBool("Emote")); Assert.Equal(.7f, animator.speed);
@@ -64,7 +63,7 @@ public sealed class PluginTests : IDisposable
         Color[][] icons = Plugin.Moves.Where(m => m.Retarget).Select(m => m.Data.emoteSprite.texture.GetPixels()).ToArray();
         Assert.True(icons[0].Any(c => c.a > 0) && !icons[0].SequenceEqual(icons[1]));
         Bodypart arm = scout.refs.ragdoll.partList[4];   // Arm_L
-        arm.SaveAnimationData(); Assert.Equal(Quaternion.identity, arm.animationRotation);
+        scout.refs.ragdoll.partList.ForEach(p => p.SaveAnimationData()); Assert.Equal(Quaternion.identity, arm.animationRotation);
         Host.Frame(scout);
         Assert.Equal(1, Vector3.Dot(arm.animationRotation * new Vector3(-1, 0, 0), new Vector3(-1, -1, 0).normalized), 3);
         while (scout.refs.animator.GetBool("Emote")) Host.Frame(scout);

@@ -29,8 +29,7 @@ internal sealed class RepoRetarget : MonoBehaviour
             Vector3[] p = Bones.Select(b => b ? Quaternion.Inverse(r.rotation) * (b.position - r.position) : default(Vector3)).ToArray();
             Vector3[] used = p.Where((v, i) => Bones[i]).ToArray();
             float minX = used.Min(v => v.x), minY = used.Min(v => v.y);
-            float scale = (size - 17) / Math.Max(1e-4f,
-              Math.Max(used.Max(v => v.x) - minX, used.Max(v => v.y) - minY));
+            float scale = (size - 17) / Math.Max(1e-4f, Math.Max(used.Max(v => v.x) - minX, used.Max(v => v.y) - minY));
             var tex = new Texture2D(size, size);
             tex.SetPixels(new Color[size * size]);
             for (int i = 0; i < Map.Length; i++) {
