@@ -19,7 +19,7 @@ internal sealed class RepoRetarget : MonoBehaviour
     {
         internal readonly GameObject Root = Instantiate(Prefab);
         internal readonly Transform[] Bones;
-        internal SourceRig() { Bones = Map.Select(m => Root.GetComponent<Animator>().GetBoneTransform(m.Bone)).ToArray(); }
+        internal SourceRig() { Animator a = Root.GetComponent<Animator>(); Bones = Map.Select(m => a.GetBoneTransform(m.Bone)).ToArray(); }
         public void Dispose() { Destroy(Root); }
         internal Sprite Icon(AnimationClip clip)
         {
