@@ -103,7 +103,7 @@ public sealed class Plugin : BaseUnityPlugin
                     string zhName;
                     if (!zh.TryGetValue(clip.name, out zhName) || !clip.isHumanMotion) continue;
                     EmoteWheelData data = ScriptableObject.CreateInstance<EmoteWheelData>();
-                    data.anim = data.emoteName = "PeakMoreEmotes_repo_"
+                    data.anim = data.emoteName = Prefix + "repo_"
                       + clip.name.Replace(' ', '_');
                     data.emoteSprite = rig.Icon(clip);
                     data.requireGrounded = true;
