@@ -148,7 +148,7 @@ public sealed class Plugin : BaseUnityPlugin
         object ignored; if (Wheels.TryGetValue(wheel, out ignored)) return;
         int original = wheel.data.Length;
         int total = (original + Moves.Count + 7) / 8 * 8;
-        System.Array.Resize(ref wheel.data, total);
+        Array.Resize(ref wheel.data, total);
         for (int i = 0; i < Moves.Count; i++) wheel.data[original + i] = Moves[i].Data;
         wheel.pages = total / 8;
         Wheels.Add(wheel, new object());
